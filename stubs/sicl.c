@@ -54,18 +54,19 @@ int iwrite(int id, const char *buffer, unsigned int length, int end, unsigned in
 
 int iread(int id, char *buffer, unsigned int size, int *reason, unsigned int *actual)
 {
+    if (!queried[id])
+    {
+        int failed = listening(id);
+        return failed ? failed : ETIMEDOUT;
+    }
     FILE *instrument = fopen(paths[id], "r");
     if (!instrument)
     {
         return errno;
     }
-    *actual = queried[id] ? fread(buffer, 1, size, instrument) : 0;
+    *actual = fread(buffer, 1, size, instrument);
     *reason = 0;
     fclose(instrument);
-    if (!queried[id])
-    {
-        return ETIMEDOUT;
-    }
     queried[id] = 0;
     return 0;
 }
