@@ -97,7 +97,7 @@ namespace Agilent.B1500.Instrumentation.Configuration.Utilities
             // Reached only when the grace period runs out without a successful query. The last I/O
             // error is rethrown. If the loop never ran, for example with a grace of zero, a
             // generic GPIB error is raised instead.
-            throw last != null ? (Exception)last : new GpibGenericException(interfaceName, deviceAddress, "Unknown");
+            throw last != null ? last : new GpibGenericException(interfaceName, deviceAddress, "Unknown");
         }
 
         /// <summary>
